@@ -570,7 +570,8 @@ public class GameSparksManager : MonoBehaviour
     public void ResetButtonPressed()
     {
 
-        // Only checks that both fields are filled; nothing is sent after the checks pass.
+        // Both fields must be filled; the reset is then sent the way SendRecoveryEmail sends its
+        // request, and the reply is not read.
         if(string.IsNullOrEmpty(_ResetToken.text))
         {
             ShowPopup("Please enter the reset token");
@@ -581,6 +582,18 @@ public class GameSparksManager : MonoBehaviour
             ShowPopup("Please enter a new password");
             return;
         }
+
+        var data = new GameSparks.Core.GSRequestData()
+       .AddString("action", "resetPassword")
+       .AddString("token", _ResetToken.text)
+       .AddString("password", _ResetPassword.text);
+
+            new AuthenticationRequest()
+           .SetUserName("recovery_user")
+           .SetPassword("RECOVERY_PASSWORD_PLACEHOLDER")
+           .SetScriptData(data)
+           .Send( (response) => { 
+       });
     }
 	//ACCOUNT DETAILS//
 	public void ChangeUserNameButtonPressed()
