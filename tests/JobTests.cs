@@ -214,8 +214,8 @@ public class JobTests
         Assert.Equal("Username Changed", Popup);
         Run("set _ChangeDisplayName Zed", "ChangeDisplayButtonPressed");
         Assert.Equal("Logged In:\nZed", _Menu._LoginButtonText.text);
-        Run("set _ChangePasswordOld wrong", "set _ChangePasswordNew pw2", "ChangePasswordButtonPressed");
-        Assert.NotEqual("Password Changed", Popup);
+        Run("key", "set _ChangePasswordOld wrong", "set _ChangePasswordNew pw2", "ChangePasswordButtonPressed");
+        Assert.StartsWith("{\"", Popup);
         Run("set _ChangePasswordOld pw", "ChangePasswordButtonPressed");
         Assert.Equal("Password Changed", Popup);
         LogIn(name + "x", "pw2");
