@@ -533,10 +533,19 @@ public class GameSparksManager : MonoBehaviour
             GSData scriptData = response.ScriptData;
             GameSparks.Api.Responses.AuthenticationResponse._Player switchSummary = response.SwitchSummary;
             string userId  = response.UserId;
-            _LoginButtonText.text = "Logged In:\n" + response.DisplayName;
-            _LoginPanel.SetActive(false);
-            _UserNameText.text = response.DisplayName;
-            _LoggedIn = true;
+            if (!response.HasErrors)
+            {
+                _LoginButtonText.text = "Logged In:\n" + response.DisplayName;
+                _LoginPanel.SetActive(false);
+                _UserNameText.text = response.DisplayName;
+                _LoggedIn = true;
+            }
+            else
+            {
+                Debug.Log("Error Authenticating Twitter...");
+                ShowPopup("Error Authenticating Twitter");
+                _UserNameText.text = string.Empty;
+            }
 		});
     }
 
@@ -769,10 +778,13 @@ public class GameSparksManager : MonoBehaviour
         .SetPropertyShortCode("INTERVAL")
         .Send( (response) => 
         {
-            GSData script_data = response.Property;
-            // Replaces the default of 10 minutes; this reply and the player details below may
-            // arrive in either order.
-            _TimeInMinutesBetweenPrizes = (int)script_data.GetInt("Interval");
+            // Replaces the default of 10 minutes when the server sends an interval; this reply and
+            // the player details below may arrive in either order.
+            if (!response.HasErrors)
+            {
+                GSData script_data = response.Property;
+                _TimeInMinutesBetweenPrizes = script_data?.GetInt("Interval") ?? _TimeInMinutesBetweenPrizes;
+            }
         } );
 
      

@@ -129,6 +129,8 @@ namespace GameSparks.Api
             ["INTERVAL"] = new Dictionary<string, object> { ["Interval"] = 5 },
         };
         internal static Player Player;
+        // While the server can't be reached, every request is answered with an error.
+        internal static bool Offline;
         static readonly Queue<Action> _Queue = new Queue<Action>();
         static bool _Answering;
 
@@ -200,7 +202,14 @@ namespace GameSparks.Api.Requests
             GameServer.Post(() =>
             {
                 var response = new TResponse();
-                Answer(response);
+                if (GameServer.Offline)
+                {
+                    response.Error("error", "NOT_CONNECTED");
+                }
+                else
+                {
+                    Answer(response);
+                }
                 callback(response);
             });
         }

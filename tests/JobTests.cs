@@ -150,6 +150,23 @@ public class JobTests
     }
 
     [Fact]
+    public void TwitterLogin_FailingOnTheServer_StaysSignedOut()
+    {
+        GameSparks.Api.GameServer.Offline = true;
+        try
+        {
+            Run("AuthenticateTwitterButtonPressed");
+        }
+        finally
+        {
+            GameSparks.Api.GameServer.Offline = false;
+        }
+        Assert.Equal("Error Authenticating Twitter", Popup);
+        Assert.Equal("Log In", _Menu._LoginButtonText.text);
+        Assert.False(_Menu._LoggedIn);
+    }
+
+    [Fact]
     public void FacebookLogin_SignsInWithTheLinkedName_AndShowsInvite()
     {
         Run("AuthenticateFacebookPressed");
