@@ -436,19 +436,19 @@ public class GameSparksManager : MonoBehaviour
             Debug.Log("Initializing Facebook...");
             // Init runs asynchronously, so the login continues in the callback once the SDK is
             // ready.
-            Facebook.Unity.FB.Init(ConnectGameSparksToGameSparks);
+            Facebook.Unity.FB.Init(ConnectFacebookToGameSparks);
         }
         else
         {
             Facebook.Unity.FB.ActivateApp ();
-            ConnectGameSparksToGameSparks ();
+            ConnectFacebookToGameSparks ();
         }
     }
     /// <summary>
     /// If the SDK is still not initialized this calls back into AuthenticateFacebookPressed, which
     /// starts Init again, so the two methods repeat until Init finishes.
     /// </summary>
-    void ConnectGameSparksToGameSparks()
+    void ConnectFacebookToGameSparks()
     {
         if(Facebook.Unity.FB.IsInitialized)
 		{
