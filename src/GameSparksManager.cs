@@ -143,9 +143,7 @@ public class GameSparksManager : MonoBehaviour
             }
             if (_PrizesEnabled)
             {
-                DateTime start = _PrizeLastClaimedTime;
-                DateTime end = System.DateTime.Now;
-                TimeSpan difference = end - start;
+                TimeSpan difference = DateTime.Now - _PrizeLastClaimedTime;
                 // Uses local time on both sides; with a 10 minute interval and 3.4 minutes elapsed
                 // the button reads "Next Prize In: 6 Mins", since the cast truncates.
                 if (difference.TotalMinutes > _TimeInMinutesBetweenPrizes)
@@ -245,8 +243,7 @@ public class GameSparksManager : MonoBehaviour
                     TimeSpan time = TimeSpan.FromMinutes(int.Parse(timeString));
                     string displayTime = string.Format("{0:D2}:{1:D2}:{2:D2}", time.Hours, time.Minutes, time.Seconds);
 
-                    string displayName = "NoName";
-                    displayName = data.UserName;
+                    string displayName = data.UserName;
                     if(string.IsNullOrEmpty(displayName))
                     {
                         displayName = "NoName";
@@ -527,12 +524,6 @@ public class GameSparksManager : MonoBehaviour
         .SetAccessSecret("TWITTER_ACCESS_SECRET_PLACEHOLDER")
         .SetAccessToken("TWITTER_ACCESS_TOKEN_PLACEHOLDER")
         .Send((response) => {
-            string authToken  = response.AuthToken;
-            string displayName = response.DisplayName;
-            bool? newPlayer = response.NewPlayer;
-            GSData scriptData = response.ScriptData;
-            GameSparks.Api.Responses.AuthenticationResponse._Player switchSummary = response.SwitchSummary;
-            string userId  = response.UserId;
             if (!response.HasErrors)
             {
                 _LoginButtonText.text = "Logged In:\n" + response.DisplayName;
@@ -612,7 +603,6 @@ public class GameSparksManager : MonoBehaviour
         .Send( (response) => {
             if (!response.HasErrors)
             {
-                GSData script_data = response.ScriptData;
                 ShowPopup("Username Changed");
             }
             else
@@ -628,7 +618,6 @@ public class GameSparksManager : MonoBehaviour
        .Send( (response) => {
             if (!response.HasErrors)
             {
-                GSData script_data = response.ScriptData;
                 // The new name comes from the input field, not the server reply.
                 _LoginButtonText.text = "Logged In:\n" + _ChangeDisplayName.text;
                 _LoginPanel.SetActive(false);
@@ -648,7 +637,6 @@ public class GameSparksManager : MonoBehaviour
        .Send( (response) => {
             if (!response.HasErrors)
             {
-                GSData script_data = response.ScriptData;
                 ShowPopup("Password Changed");
             }
             else
@@ -782,8 +770,7 @@ public class GameSparksManager : MonoBehaviour
             // the player details below may arrive in either order.
             if (!response.HasErrors)
             {
-                GSData script_data = response.Property;
-                _TimeInMinutesBetweenPrizes = script_data?.GetInt("Interval") ?? _TimeInMinutesBetweenPrizes;
+                _TimeInMinutesBetweenPrizes = response.Property?.GetInt("Interval") ?? _TimeInMinutesBetweenPrizes;
             }
         } );
 

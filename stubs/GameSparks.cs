@@ -81,15 +81,7 @@ namespace GameSparks.Api.Responses
 
     public class AuthenticationResponse : GSResponse
     {
-        public class _Player
-        {
-        }
-
-        public string AuthToken { get; internal set; }
         public string DisplayName { get; internal set; }
-        public bool? NewPlayer { get; internal set; }
-        public _Player SwitchSummary { get; internal set; }
-        public string UserId { get; internal set; }
     }
 
     public class GetPropertyResponse : GSResponse
@@ -114,7 +106,7 @@ namespace GameSparks.Api
 {
     internal class Player
     {
-        public string Id, UserName, Password, DisplayName, ResetToken, PrizeDate;
+        public string UserName, Password, DisplayName, ResetToken, PrizeDate;
         public Dictionary<string, object> Details;
     }
 
@@ -157,29 +149,25 @@ namespace GameSparks.Api
 
         internal static Player Create(string userName, string password, string displayName)
         {
-            var player = new Player { Id = Guid.NewGuid().ToString("N"), UserName = userName, Password = password, DisplayName = displayName };
+            var player = new Player { UserName = userName, Password = password, DisplayName = displayName };
             Players.Add(player);
             return player;
         }
 
-        internal static void SignIn(Player player, AuthenticationResponse response, bool newPlayer)
+        internal static void SignIn(Player player, AuthenticationResponse response)
         {
             Player = player;
-            response.AuthToken = Guid.NewGuid().ToString("N");
             response.DisplayName = player.DisplayName;
-            response.NewPlayer = newPlayer;
-            response.UserId = player.Id;
         }
 
         // Signs in the player linked to key, created on first use with displayName.
         internal static void Link(string key, string displayName, AuthenticationResponse response)
         {
-            bool newPlayer = !Links.TryGetValue(key, out var player);
-            if (newPlayer)
+            if (!Links.TryGetValue(key, out var player))
             {
                 player = Links[key] = Create(null, null, displayName);
             }
-            SignIn(player, response, newPlayer);
+            SignIn(player, response);
         }
 
         internal static bool Authorized(GSResponse response)
@@ -232,7 +220,7 @@ namespace GameSparks.Api.Requests
                 response.Error("USERNAME", "TAKEN");
                 return;
             }
-            GameServer.SignIn(GameServer.Create(_UserName, _Password, _DisplayName), response, true);
+            GameServer.SignIn(GameServer.Create(_UserName, _Password, _DisplayName), response);
         }
     }
 
@@ -280,7 +268,7 @@ namespace GameSparks.Api.Requests
                         response.Error("DETAILS", "UNRECOGNISED");
                         break;
                     }
-                    GameServer.SignIn(found, response, false);
+                    GameServer.SignIn(found, response);
                     break;
             }
         }
