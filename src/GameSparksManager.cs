@@ -105,14 +105,14 @@ public class GameSparksManager : MonoBehaviour
         _GamePanel.SetActive(false);
     }
 
-    void HighScoreMessageHandler(NewHighScoreMessage _message)
+    void HighScoreMessageHandler(NewHighScoreMessage message)
     { 
-        Debug.Log("NEW HIGH SCORE \n " + _message.LeaderboardName);
-        ShowPopup("New High Score \n " + _message.LeaderboardName, Prizes.Lives, 1);
+        Debug.Log("NEW HIGH SCORE \n " + message.LeaderboardName);
+        ShowPopup("New High Score \n " + message.LeaderboardName, Prizes.Lives, 1);
     }
 	void HandleGameSparksMessageReceived(GSMessage message)
 	{
-		Debug.Log(message.JSONString.ToString());
+		Debug.Log(message.JSONString);
 	}
 
     void Update()
@@ -288,9 +288,9 @@ public class GameSparksManager : MonoBehaviour
     //PLAYER ACCOUNTS//
     public void AcceptTermsButton()
     {
-                // Registration only happens from the terms panel, after RegisterButtonPressed has
-                // checked the required fields.
-                if(!_TermsAcceptedToggle.isOn)
+        // Registration only happens from the terms panel, after RegisterButtonPressed has
+        // checked the required fields.
+        if(!_TermsAcceptedToggle.isOn)
         {
             ShowPopup("Please check the terms option");
             return;
@@ -321,7 +321,7 @@ public class GameSparksManager : MonoBehaviour
             .SetEventAttribute("TERMS", "true")
             .SetEventAttribute("OPTIN", Convert.ToInt32(_OptInToggle.isOn))
             .SetEventAttribute("PRIZES", Convert.ToInt32(_PrizesOptIn.isOn))
-            .Send((response1) =>
+            .Send((detailsResponse) =>
             {
             });
             userEmail = _RegisterEmail.text;
@@ -607,7 +607,7 @@ public class GameSparksManager : MonoBehaviour
             }
             else
             {
-                ShowPopup(response.Errors.JSON.ToString());
+                ShowPopup(response.Errors.JSON);
             }
         });
     }
@@ -625,7 +625,7 @@ public class GameSparksManager : MonoBehaviour
             }
             else
             {
-                ShowPopup(response.Errors.JSON.ToString());
+                ShowPopup(response.Errors.JSON);
             }
         });
     }
@@ -641,7 +641,7 @@ public class GameSparksManager : MonoBehaviour
             }
             else
             {
-                ShowPopup(response.Errors.JSON.ToString());
+                ShowPopup(response.Errors.JSON);
             }
         });
     }
@@ -783,24 +783,24 @@ public class GameSparksManager : MonoBehaviour
             if(!response.HasErrors)
             {
                 Debug.Log("Recieved Player Data From GameSparks...");
-                GSData script_data = response.ScriptData.GetGSData("player_Data");
+                GSData playerData = response.ScriptData.GetGSData("player_Data");
                  // Prizes stay off unless saved player data says playerPrizes is above 0.
                  _PrizesEnabled = false;
-                if(script_data != null)
+                if(playerData != null)
                 {
-                    string dateString = script_data.GetString ("playerDate");
+                    string dateString = playerData.GetString ("playerDate");
                     // Convert.ToDateTime uses the current culture, so a date saved under another
                     // culture's format may throw or be misread.
                     _PrizeLastClaimedTime = Convert.ToDateTime(dateString);
-                    userEmail = script_data.GetString("playerEmail");
-                    int prizeEnabled = (int)script_data.GetInt("playerPrizes");
-                    _PrizesEnabled = (prizeEnabled > 0) ? true : false;
+                    userEmail = playerData.GetString("playerEmail");
+                    int prizeEnabled = (int)playerData.GetInt("playerPrizes");
+                    _PrizesEnabled = prizeEnabled > 0;
                 }
                 else
                 {
                     // With no saved data, a distant past time makes the first prize claimable at
                     // once, if prizes are later enabled.
-                    _PrizeLastClaimedTime = new DateTime(1990, 1, 1);;
+                    _PrizeLastClaimedTime = new DateTime(1990, 1, 1);
                 }
 
                 _PrizesButton.SetActive(_PrizesEnabled);
@@ -827,7 +827,7 @@ public class GameSparksManager : MonoBehaviour
             _LivesButtonText.text = "Add fuel";
         }
         // Fill runs 0 to 1, e.g. 2 of 3 lives gives 0.667.
-        _LivesImage.fillAmount = (float)_Lives / (float) _MaxLives;
+        _LivesImage.fillAmount = (float)_Lives / _MaxLives;
     }
 
     public void LivesButtonPressed()
